@@ -72,13 +72,13 @@ namespace ForgeOdds.Patches
 
         private static Func<InventoryGui, T> Getter<T>(string property)
         {
-            FieldInfo perfect = AccessTools.Field(typeof(InventoryGui), "m_selectedRecipe");
+            FieldInfo field = AccessTools.Field(typeof(InventoryGui), "m_selectedRecipe");
             // The field must be a value type, because the emitted IL takes its address with Ldflda
             // and calls the getter on it in place, without copying.
-            if (perfect == null || !perfect.FieldType.IsValueType)
+            if (field == null || !field.FieldType.IsValueType)
                 return null;
 
-            MethodInfo getter = perfect.FieldType.GetProperty(property, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetGetMethod(true);
+            MethodInfo getter = field.FieldType.GetProperty(property, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetGetMethod(true);
             // An exact return type check keeps the delegate cast below from failing on a
             // mismatched property.
             if (getter == null || getter.ReturnType != typeof(T))
@@ -89,7 +89,7 @@ namespace ForgeOdds.Patches
             var method = new DynamicMethod("ForgeOdds_SelectedRecipe_" + property, typeof(T), new[] { typeof(InventoryGui) }, typeof(InventoryGui), true);
             ILGenerator il = method.GetILGenerator();
             il.Emit(OpCodes.Ldarg_0);
-            il.Emit(OpCodes.Ldflda, perfect);
+            il.Emit(OpCodes.Ldflda, field);
             il.Emit(OpCodes.Call, getter);
             il.Emit(OpCodes.Ret);
             return (Func<InventoryGui, T>)method.CreateDelegate(typeof(Func<InventoryGui, T>));
